@@ -1,0 +1,34 @@
+/*
+ * Stand-in for the USB device's native library kemoUsb.dll, with no device behind it.
+ * It exports only the three functions that class KemoUsb (src/MainWindow.xaml.cs) calls:
+ * Connect marks the device connected, Disconnect marks it not connected, and SetState
+ * takes the byte as the eight outputs only while connected.
+ */
+#ifdef _WIN32
+#define KEMOUSB_API __declspec(dllexport) int __stdcall
+#define KEMOUSB_VOID __declspec(dllexport) void __stdcall
+#else
+#define KEMOUSB_API int
+#define KEMOUSB_VOID void
+#endif
+
+static int connected = 0;
+static unsigned char outputs = 0;
+
+KEMOUSB_API kemousb_Connect(void)
+{
+    connected = 1;
+    return 1;
+}
+
+KEMOUSB_VOID kemousb_Disconnect(void)
+{
+    connected = 0;
+}
+
+KEMOUSB_API kemousb_SetState(unsigned char state)
+{
+    if (!connected) return 0;
+    outputs = state;
+    return 1;
+}
