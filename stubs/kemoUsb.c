@@ -5,28 +5,28 @@
  * takes the byte as the eight outputs only while connected.
  */
 #ifdef _WIN32
-#define KEMOUSB_API __declspec(dllexport) int __stdcall
-#define KEMOUSB_VOID __declspec(dllexport) void __stdcall
+#define KEMOUSB_API __declspec(dllexport)
+#define KEMOUSB_CALL __stdcall
 #else
-#define KEMOUSB_API int
-#define KEMOUSB_VOID void
+#define KEMOUSB_API
+#define KEMOUSB_CALL
 #endif
 
 static int connected = 0;
 static unsigned char outputs = 0;
 
-KEMOUSB_API kemousb_Connect(void)
+KEMOUSB_API int KEMOUSB_CALL kemousb_Connect(void)
 {
     connected = 1;
     return 1;
 }
 
-KEMOUSB_VOID kemousb_Disconnect(void)
+KEMOUSB_API void KEMOUSB_CALL kemousb_Disconnect(void)
 {
     connected = 0;
 }
 
-KEMOUSB_API kemousb_SetState(unsigned char state)
+KEMOUSB_API int KEMOUSB_CALL kemousb_SetState(unsigned char state)
 {
     if (!connected) return 0;
     outputs = state;
