@@ -23,16 +23,16 @@ namespace WpfApplication1
             // Overrides the 1000 ms given to the constructor, so the delay is 500 ms.
             aTimer.Interval = 500;
             aTimer.Enabled = false;
+            // Each start elapses once: the timer stops itself, so a restart from WndProc is never
+            // undone by an elapse that was already under way, and each burst triggers one attempt.
+            aTimer.AutoReset = false;
             aTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
         }
 
         private delegate void DeviceChangedMaybe();
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            // Runs on a thread-pool thread; stopping the timer here makes each burst of device
-            // changes trigger a single attempt.
-            aTimer.Enabled = false;
-
+            // Runs on a thread-pool thread; the timer has already stopped itself (AutoReset is false).
             DeviceChangedMaybe dcs = new DeviceChangedMaybe(delegate
             {
                 cbConnected.IsChecked = KemoUsb.Connect();
